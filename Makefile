@@ -6,6 +6,10 @@ XUNIT := $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.c
 
 build:
 	dotnet build src/DownloaderUI.csproj -o $(OUT)
+	dotnet build stubs/isp/isp.csproj -o stubs/isp/bin
+	cp stubs/isp/bin/isp.exe $(OUT)/dll/isp.dll
+	gcc -shared -fPIC -O2 -o $(OUT)/libuser32.so stubs/user32/user32.c -lX11 -lXRes -lpthread
+	cp $(OUT)/libuser32.so $(OUT)/dll/
 
 test: build
 	dotnet build tests/Tests.csproj -o $(OUT)
