@@ -10,6 +10,7 @@ build:
 	cp stubs/isp/bin/isp.exe $(OUT)/dll/isp.dll
 	gcc -shared -fPIC -O2 -o $(OUT)/libuser32.so stubs/user32/user32.c -lX11 -lXRes -lpthread
 	cp $(OUT)/libuser32.so $(OUT)/dll/
+	cp stubs/cmd.exe $(OUT)/
 
 test: build
 	dotnet build tests/Tests.csproj -o $(OUT)

@@ -428,8 +428,8 @@ namespace DownloaderUI
                     string desiredPath = "Settings\\config.setting";
                     // The setting file is expected in a Settings folder beside the chosen file, so
                     // C:\fw\app.bin gives C:\fw\Settings\config.setting. A path without a
-                    // backslash leaves the previous SettingFileName.
-                    int lastForwardSlashIndex = BinFileName.LastIndexOf('\\');
+                    // directory separator leaves the previous SettingFileName.
+                    int lastForwardSlashIndex = BinFileName.LastIndexOf(Path.DirectorySeparatorChar);
                     if (lastForwardSlashIndex != -1)
                     {
                         SettingFileName = BinFileName.Substring(0, lastForwardSlashIndex + 1) + desiredPath;
@@ -661,12 +661,13 @@ namespace DownloaderUI
             string batPath = "prd.bat";
             try
             {
-                // The file name is relative to the current directory and the script is launched
-                // through the shell. WaitForExit holds the UI thread until the conversion ends.
+                // The file name is relative to the current directory and the script is run by
+                // cmd.exe. WaitForExit holds the UI thread until the conversion ends.
                 Process adbProcess = new Process();
                 FileInfo fileInfo = new FileInfo(batPath);
                 adbProcess.StartInfo.WorkingDirectory=fileInfo.Directory.FullName;
-                adbProcess.StartInfo.FileName=fileInfo.Name;
+                adbProcess.StartInfo.FileName="cmd.exe";
+                adbProcess.StartInfo.Arguments="/c " + fileInfo.Name;
                 adbProcess.StartInfo.CreateNoWindow = true;
                 adbProcess.Start();
                 adbProcess.WaitForExit();

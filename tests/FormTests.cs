@@ -103,6 +103,19 @@ namespace Tests
             return path;
         }
 
+        // A firmware with the Bluetooth setting file beside it, in Settings/config.setting.
+        string FirmwareWithSettings(string name)
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Settings"));
+            File.WriteAllText(Setting, "<add key=\"bt_name\" value=\"BT-BOX\" />\n");
+            return Firmware(name, 1000);
+        }
+
+        string Setting
+        {
+            get { return Path.Combine(folder, "Settings", "config.setting"); }
+        }
+
         bool FlasherRunning()
         {
             var flasher = Field<Process>("procDownloader");
@@ -198,6 +211,77 @@ namespace Tests
             form.Close();
             Assert.True(flasher.HasExited);
             Assert.False(File.Exists("dll/isp.exe"));
+        }
+
+        [Fact]
+        public void ChoosingAPortRewritesOnlyThePortLine()
+        {
+            string[] before = File.ReadAllLines("dll/isp.config");
+            ChoosePort();
+            string port = Find<ComboBox>("comboBox1").Text;
+            Assert.Equal(before.Select(line => line.Contains("key=\"COM1\"") ? "    <add key=\"" + port + "\" value=\"True\" />" : line),
+                File.ReadAllLines("dll/isp.config"));
+        }
+
+        [Fact]
+        public void ChoosingADcfWritesTheConfigAndTheScript()
+        {
+            string firmware = FirmwareWithSettings("app.dcf");
+            Click(Find<Button>("button1"), firmware);
+            string config = File.ReadAllText("dll/isp.config");
+            Assert.Contains("value=\"" + firmware + "\" />", config);
+            Assert.Contains("\"ConfigEnable\" value=\"True\" />", config);
+            Assert.Contains(".\\chg.exe -o \"" + Path.Combine(folder, "app.prd") + "\" -i \"" + firmware + "\"", File.ReadAllText("prd.dll"));
+        }
+
+        [Fact]
+        public void ChoosingAnotherFileTypeIsRefused()
+        {
+            Assert.Equal("选择文件错误", Click(Find<Button>("button1"), Firmware("app.txt", 10)));
+        }
+
+        [Fact]
+        public void ConvertWritesTheNameAndTheFourOutputs()
+        {
+            string firmware = FirmwareWithSettings("app.dcf");
+            Click(Find<Button>("button1"), firmware);
+            Find<TextBox>("textBox2").Text = "Speaker-01";
+            Click(Find<Button>("btnPrd"));
+            Assert.Equal("转换完成！", Find<Label>("lblStatus").Text);
+            Assert.Contains("value=\"Speaker-01\" />", File.ReadAllText(Setting));
+            foreach (string output in new[] { "app.prd", "app.upd", "app.ecf", "app.cdp" })
+                Assert.Equal(File.ReadAllBytes(firmware), File.ReadAllBytes(Path.Combine(folder, output)));
+            Assert.False(File.Exists("dll/chg.exe"));
+        }
+
+        [Fact]
+        public void ConvertChecksTheFileAndTheBluetoothName()
+        {
+            var convert = Find<Button>("btnPrd");
+            var name = Find<TextBox>("textBox2");
+            Assert.Equal("请选择文件", Click(convert));
+            Click(Find<Button>("button1"), FirmwareWithSettings("app.dcf"));
+            name.Text = "";
+            Assert.Equal("请设置蓝牙名称", Click(convert));
+            name.Text = new string('A', 33);
+            Assert.Equal("蓝牙名字太长，请重新设置", Click(convert));
+            Click(Find<Button>("button1"), Firmware("app.prd", 10));
+            Assert.Equal("此文件无法转换", Click(convert));
+        }
+
+        [Fact]
+        public void DownloadOfADcfChecksAndWritesTheBluetoothName()
+        {
+            ChoosePort();
+            Click(Find<Button>("button1"), FirmwareWithSettings("app.dcf"));
+            WaitFor(FlasherRunning);
+            var name = Find<TextBox>("textBox2");
+            name.Text = "";
+            Assert.Equal("请设置蓝牙名称", Click(Find<Button>("btnDownload")));
+            name.Text = "Speaker-02";
+            Click(Find<Button>("btnDownload"));
+            Assert.Contains("value=\"Speaker-02\" />", File.ReadAllText(Setting));
+            WaitFor(() => Find<Label>("lblStatus").Text == "完成");
         }
     }
 }

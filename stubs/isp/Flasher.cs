@@ -1,7 +1,8 @@
 // Stand-in for the flasher program (dll/isp.dll, started by the form as dll/isp.exe). It drives no
 // device: the "device" is the image it last downloaded, held in memory. Started as
 // `isp.exe BackShowMode <hwnd>` it makes a hidden window, answers StartOK|<its handle> and then
-// the form's WM_COPYDATA commands.
+// the form's WM_COPYDATA commands. Run by the conversion script as `chg.exe -o OUT -i IN -s
+// SETTING` it stands in for the converter: OUT becomes a copy of IN.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,10 +32,21 @@ namespace Isp
         readonly IntPtr form;
         byte[] device;
 
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
+            if (args[0] == "-o")
+            {
+                if (!File.Exists(args[3]))
+                {
+                    Console.Error.WriteLine("chg: " + args[3] + " not found");
+                    return 1;
+                }
+                File.Copy(args[3], args[1], true);
+                return 0;
+            }
             new Flasher(new IntPtr(long.Parse(args[1])));
             Application.Run();
+            return 0;
         }
 
         Flasher(IntPtr form)
