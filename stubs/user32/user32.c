@@ -75,8 +75,8 @@ static int read_all(int fd, void *buffer, size_t size)
     return 1;
 }
 
-/* Posts through the embedding API of the mono binary. The thread joins the root domain only
- * while it posts: an attached thread blocked in accept() would hold up the garbage collector. */
+/* Posts through the embedding API of the mono binary. The thread is known to the runtime only
+ * while it posts: left attached while it waits in accept(), it would stall the garbage collector. */
 static int post(uint64_t hwnd, int32_t msg, COPYDATASTRUCT *data)
 {
     void *(*root_domain)(void) = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
@@ -103,11 +103,12 @@ static void *receive(void *unused)
     for (;;) {
         int c = accept(listener, NULL, NULL);
         struct header h;
-        /* The message is posted, so its copy is left to the receiver and never freed. */
-        COPYDATASTRUCT *data = calloc(1, sizeof *data);
+        COPYDATASTRUCT *data;
         char ack = 1;
         if (c < 0)
             continue;
+        /* The message is posted, so its copy is left to the receiver and never freed. */
+        data = calloc(1, sizeof *data);
         if (read_all(c, &h, sizeof h) && h.len >= 0 && (data->lpData = calloc(h.len + 1, 1))
             && read_all(c, data->lpData, h.len)) {
             data->cbData = h.len;
