@@ -91,10 +91,10 @@ namespace DownloaderUI
             if (bar_start)
             {
                 int file_len = (int)fileInfo.Length;
-                // The file is counted in 50 KiB blocks. Every 100 ms tick the bar gains a tenth of
-                // 10000 divided by that count. A 512000-byte file gives 10 blocks, a step of 100,
-                // and about 10 s to reach full; a larger file fills proportionally slower.
-                int byte_len = file_len / (50 * 0x400);
+                // The file is counted in 50 KiB blocks, at least one. Every 100 ms tick the bar gains
+                // a tenth of 10000 divided by that count. A 512000-byte file gives 10 blocks, a step
+                // of 100, and about 10 s to reach full; a larger file fills proportionally slower.
+                int byte_len = Math.Max(1, file_len / (50 * 0x400));
                 int val_len = 10000 / byte_len / 10;
                 // Above 9000 the step drops to a third until the flasher reports completion, so
                 // the bar creeps near the end. After completion it triples below 9500 to catch up.
@@ -205,6 +205,10 @@ namespace DownloaderUI
 
                 try
                 {
+                    if (procDownloader != null)
+                    {
+                        procDownloader.Dispose();
+                    }
                     procDownloader = Process.Start(startInfo);
                 }
                 catch (Exception ex)
@@ -281,7 +285,7 @@ namespace DownloaderUI
             try
             {
                 // 使用StreamReader逐行读取配置文件，修改串口的key
-                using (StreamReader sr = new StreamReader(new FileStream(CfgFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.Default))
+                using (StreamReader sr = new StreamReader(new FileStream(CfgFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8))
                 {
                     StringBuilder sb = new StringBuilder();
                     while (!sr.EndOfStream)
@@ -416,10 +420,10 @@ namespace DownloaderUI
                 else
                 {
                     textBox1.Text = BinFileName;
-                    // A .bin keeps its folder and name and gets a .dcf path, so C:\fw\app.bin
-                    // gives C:\fw\app.dcf. The .dcf is copied from the .bin only when dcf_file_en
-                    // is false.
-                    DcfFileName = BinFileName.Replace(".bin", ".dcf");
+                    // With dcf_file_en true the .bin is used as the .dcf. Otherwise it keeps its folder
+                    // and name and gets a .dcf path, so C:\fw\app.bin gives C:\fw\app.dcf, a copy of
+                    // the .bin.
+                    DcfFileName = dcf_file_en ? BinFileName : Path.ChangeExtension(BinFileName, ".dcf");
                 }
 
                 //修改配置文件
@@ -455,7 +459,7 @@ namespace DownloaderUI
                 try
                 {
                     // 使用StreamReader逐行读取配置文件，修改固件路径的value
-                    using (StreamReader sr = new StreamReader(new FileStream(CfgFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.Default))
+                    using (StreamReader sr = new StreamReader(new FileStream(CfgFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8))
                     {
                         StringBuilder sb = new StringBuilder();
                         int num = 0;
@@ -504,16 +508,16 @@ namespace DownloaderUI
                     {
                         // An .ecf input gets no .ecf output name, and the line that would write
                         // one is left out of the script for it.
-                        PrdFileName = DcfFileName.Replace(".ecf", ".prd");
-                        UpdFileName = DcfFileName.Replace(".ecf", ".upd");
-                        UpdFileName2 = DcfFileName.Replace(".ecf", ".cdp");
+                        PrdFileName = Path.ChangeExtension(DcfFileName, ".prd");
+                        UpdFileName = Path.ChangeExtension(DcfFileName, ".upd");
+                        UpdFileName2 = Path.ChangeExtension(DcfFileName, ".cdp");
                     }
                     else
                     {
-                        PrdFileName = DcfFileName.Replace(".dcf", ".prd");
-                        UpdFileName = DcfFileName.Replace(".dcf", ".upd");
-                        UpdFileName2 = DcfFileName.Replace(".dcf", ".cdp");
-                        EcfFileName = DcfFileName.Replace(".dcf", ".ecf");
+                        PrdFileName = Path.ChangeExtension(DcfFileName, ".prd");
+                        UpdFileName = Path.ChangeExtension(DcfFileName, ".upd");
+                        UpdFileName2 = Path.ChangeExtension(DcfFileName, ".cdp");
+                        EcfFileName = Path.ChangeExtension(DcfFileName, ".ecf");
 
                     }
                     try
@@ -621,7 +625,7 @@ namespace DownloaderUI
                             // This is the same rebuild as the port key: value="BT-BOX" /> with
                             // name ABC becomes value="ABC" />. The setting file is read as UTF-8.
                             string key = "value=([^,]*),?";
-                            string replacement = "value=\"" + textBox2.Text + "\" />";
+                            string replacement = "value=\"" + textBox2.Text.Replace("$", "$$") + "\" />";
                             string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, key, replacement);
                             Console.WriteLine(modifiedLine);
                             line = modifiedLine;
@@ -704,9 +708,9 @@ namespace DownloaderUI
         private void btnDownload_Click(object sender, EventArgs e)
         {
             
-            // Download needs a running flasher, which Open or a restart after choosing port and
-            // file provides.
-            if ((procDownloader != null) && !procDownloader.HasExited)
+            // Download needs a running flasher that has sent its handle, which Open or a restart
+            // after choosing port and file provides.
+            if ((procDownloader != null) && !procDownloader.HasExited && (hWndDL != IntPtr.Zero))
             {
                 if (downloader_flag == true)
                 {
@@ -747,7 +751,7 @@ namespace DownloaderUI
                                 if (line != null && line.Contains("\"bt_name\" value="))
                                 {
                                     string key = "value=([^,]*),?";
-                                    string replacement = "value=\"" + textBox2.Text + "\" />";
+                                    string replacement = "value=\"" + textBox2.Text.Replace("$", "$$") + "\" />";
                                     string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, key, replacement);
                                     Console.WriteLine(modifiedLine);
                                     line = modifiedLine;

@@ -155,10 +155,13 @@ namespace Tests
             Assert.Equal("已打开", Find<Button>("btnOpen").Text);
         }
 
-        [Fact]
-        public void DownloadFillsTheBarAndReadsBackTheChecksums()
+        // Below 50 KiB the file counts as one block.
+        [Theory]
+        [InlineData(100 * 1024)]
+        [InlineData(10 * 1024)]
+        public void DownloadFillsTheBarAndReadsBackTheChecksums(int length)
         {
-            string firmware = Firmware("app.prd", 100 * 1024);
+            string firmware = Firmware("app.prd", length);
             ChoosePort();
             Click(Find<Button>("button1"), firmware);
             WaitFor(FlasherRunning);
@@ -240,17 +243,21 @@ namespace Tests
             Assert.Equal("选择文件错误", Click(Find<Button>("button1"), Firmware("app.txt", 10)));
         }
 
-        [Fact]
-        public void ConvertWritesTheNameAndTheFourOutputs()
+        // A .bin is converted as it is; an upper-case extension still gives the output names.
+        [Theory]
+        [InlineData("app.dcf")]
+        [InlineData("APP.DCF")]
+        [InlineData("app.bin")]
+        public void ConvertWritesTheNameAndTheFourOutputs(string file)
         {
-            string firmware = FirmwareWithSettings("app.dcf");
+            string firmware = FirmwareWithSettings(file);
             Click(Find<Button>("button1"), firmware);
             Find<TextBox>("textBox2").Text = "Speaker-01";
             Click(Find<Button>("btnPrd"));
             Assert.Equal("转换完成！", Find<Label>("lblStatus").Text);
             Assert.Contains("value=\"Speaker-01\" />", File.ReadAllText(Setting));
-            foreach (string output in new[] { "app.prd", "app.upd", "app.ecf", "app.cdp" })
-                Assert.Equal(File.ReadAllBytes(firmware), File.ReadAllBytes(Path.Combine(folder, output)));
+            foreach (string output in new[] { ".prd", ".upd", ".ecf", ".cdp" })
+                Assert.Equal(File.ReadAllBytes(firmware), File.ReadAllBytes(Path.ChangeExtension(firmware, output)));
             Assert.False(File.Exists("dll/chg.exe"));
         }
 
