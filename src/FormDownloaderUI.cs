@@ -33,7 +33,7 @@ namespace DownloaderUI
         string SettingFileName;
         string PrdFileName;
         string UpdFileName;
-        string UpdFileName2;
+        string CdpFileName;
         string EcfFileName;
 
         FileInfo fileInfo;
@@ -75,11 +75,11 @@ namespace DownloaderUI
                 // The WM_COPYDATA buffer belongs to the sender only while this message is handled,
                 // so the text is consumed before returning. Clearing the fields only affects this
                 // local copy.
-                COPYDATASTRUCT mystr = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
-                GetMessageDL(mystr.lpData);
-                mystr.cbData = 0;
-                mystr.dwData = IntPtr.Zero;
-                mystr.lpData = null;
+                COPYDATASTRUCT copyData = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
+                GetMessageDL(copyData.lpData);
+                copyData.cbData = 0;
+                copyData.dwData = IntPtr.Zero;
+                copyData.lpData = null;
             }
             else
                 base.DefWndProc(ref m);
@@ -302,9 +302,9 @@ namespace DownloaderUI
                             // With no comma in the line the pattern takes the rest of it, so the
                             // line is rebuilt from key= onward. key="COM3" value="True" /> with
                             // COM5 chosen becomes key="COM5" value="True" />.
-                            string key = "key=([^,]*),?";
+                            string pattern = "key=([^,]*),?";
                             string replacement = "key=\"" + comboBox1.Text + "\" value=\"True\" />";
-                            string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, key, replacement);
+                            string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
                             Console.WriteLine(modifiedLine);
                             line = modifiedLine;
                             sb.AppendLine(line);
@@ -433,10 +433,10 @@ namespace DownloaderUI
                     // The setting file is expected in a Settings folder beside the chosen file, so
                     // C:\fw\app.bin gives C:\fw\Settings\config.setting. A path without a
                     // directory separator leaves the previous SettingFileName.
-                    int lastForwardSlashIndex = BinFileName.LastIndexOf(Path.DirectorySeparatorChar);
-                    if (lastForwardSlashIndex != -1)
+                    int lastSeparatorIndex = BinFileName.LastIndexOf(Path.DirectorySeparatorChar);
+                    if (lastSeparatorIndex != -1)
                     {
-                        SettingFileName = BinFileName.Substring(0, lastForwardSlashIndex + 1) + desiredPath;
+                        SettingFileName = BinFileName.Substring(0, lastSeparatorIndex + 1) + desiredPath;
 
                         Console.WriteLine(SettingFileName);
                     }
@@ -473,20 +473,20 @@ namespace DownloaderUI
                             if (line != null && num == 0 && line.Contains("value=") )
                             {
                                 int valueIndex = line.IndexOf("value=");
-                                string modifiedLine = line.Substring(valueIndex + 6);
+                                string oldValue = line.Substring(valueIndex + 6);
                                 string replacement = firmwarepath;
 
-                                line= line.Replace(modifiedLine, replacement);
+                                line= line.Replace(oldValue, replacement);
                                 num += 1;
                             }
                             // ConfigEnable is switched on only for files that still go through the
                             // setting file. For .prd and .upd files it keeps its current value.
                             if (line != null && !prd_file && !upd_file && line.Contains("\"ConfigEnable\" value="))
                             {
-                                int usIndex = line.IndexOf("value=");
-                                string modifiedLine = line.Substring(usIndex + 6);
+                                int valueIndex = line.IndexOf("value=");
+                                string oldValue = line.Substring(valueIndex + 6);
                                 string replacement = "\"True\" />";
-                                line = line.Replace(modifiedLine, replacement);
+                                line = line.Replace(oldValue, replacement);
                             }
                             sb.AppendLine(line);
                         }
@@ -510,13 +510,13 @@ namespace DownloaderUI
                         // one is left out of the script for it.
                         PrdFileName = Path.ChangeExtension(DcfFileName, ".prd");
                         UpdFileName = Path.ChangeExtension(DcfFileName, ".upd");
-                        UpdFileName2 = Path.ChangeExtension(DcfFileName, ".cdp");
+                        CdpFileName = Path.ChangeExtension(DcfFileName, ".cdp");
                     }
                     else
                     {
                         PrdFileName = Path.ChangeExtension(DcfFileName, ".prd");
                         UpdFileName = Path.ChangeExtension(DcfFileName, ".upd");
-                        UpdFileName2 = Path.ChangeExtension(DcfFileName, ".cdp");
+                        CdpFileName = Path.ChangeExtension(DcfFileName, ".cdp");
                         EcfFileName = Path.ChangeExtension(DcfFileName, ".ecf");
 
                     }
@@ -526,13 +526,13 @@ namespace DownloaderUI
                         // btnPrd_Click copies it to prd.bat before running it.
                         using (StreamWriter sw = new StreamWriter(srcBatFileName))
                         {
-                            string Ctxt1;
-                            string Ctxt2;
-                            string Ctxt4;
+                            string prdCommand;
+                            string updCommand;
+                            string ecfCommand;
 
-                            Ctxt1 = ".\\chg.exe -o \"" + PrdFileName + "\" -i \"" + DcfFileName + "\" -s .\\config.setting";
-                            Ctxt2 = ".\\chg.exe -o \"" + UpdFileName + "\" -i \"" + DcfFileName + "\" -s .\\config.setting";
-                            Ctxt4 = ".\\chg.exe -o \"" + EcfFileName + "\" -i \"" + DcfFileName + "\" -s .\\config.setting";
+                            prdCommand = ".\\chg.exe -o \"" + PrdFileName + "\" -i \"" + DcfFileName + "\" -s .\\config.setting";
+                            updCommand = ".\\chg.exe -o \"" + UpdFileName + "\" -i \"" + DcfFileName + "\" -s .\\config.setting";
+                            ecfCommand = ".\\chg.exe -o \"" + EcfFileName + "\" -i \"" + DcfFileName + "\" -s .\\config.setting";
 
                             sw.WriteLine("@echo off");
                             // The script works from dll and copies isp.dll to chg.exe for the
@@ -541,22 +541,20 @@ namespace DownloaderUI
                             sw.WriteLine("cd dll");
                             sw.WriteLine("copy .\\isp.dll .\\chg.exe");
 
-                            sw.WriteLine(Ctxt1);
-                            sw.WriteLine(Ctxt2);
+                            sw.WriteLine(prdCommand);
+                            sw.WriteLine(updCommand);
                             if ((!ecf_file )&(dcf_file_en))
                             {
-                                sw.WriteLine(Ctxt4);
+                                sw.WriteLine(ecfCommand);
                             }
                             
                             sw.WriteLine("del /s .\\chg.exe");
 
-                            Ctxt2 = "copy \"" + UpdFileName + "\" \"" + UpdFileName2 + "\"";
-                            sw.WriteLine(Ctxt2);
+                            sw.WriteLine("copy \"" + UpdFileName + "\" \"" + CdpFileName + "\"");
 
                             if (dcf_file_en==false)
                             {
-                                Ctxt2 = "del /s \"" + UpdFileName + "\"";
-                                sw.WriteLine(Ctxt2);
+                                sw.WriteLine("del /s \"" + UpdFileName + "\"");
                             }
                             
                         }
@@ -624,9 +622,9 @@ namespace DownloaderUI
                         {
                             // This is the same rebuild as the port key: value="BT-BOX" /> with
                             // name ABC becomes value="ABC" />. The setting file is read as UTF-8.
-                            string key = "value=([^,]*),?";
+                            string pattern = "value=([^,]*),?";
                             string replacement = "value=\"" + textBox2.Text.Replace("$", "$$") + "\" />";
-                            string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, key, replacement);
+                            string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
                             Console.WriteLine(modifiedLine);
                             line = modifiedLine;
                         }
@@ -667,15 +665,15 @@ namespace DownloaderUI
             {
                 // The file name is relative to the current directory and the script is run by
                 // cmd.exe. WaitForExit holds the UI thread until the conversion ends.
-                Process adbProcess = new Process();
-                FileInfo fileInfo = new FileInfo(batPath);
-                adbProcess.StartInfo.WorkingDirectory=fileInfo.Directory.FullName;
-                adbProcess.StartInfo.FileName="cmd.exe";
-                adbProcess.StartInfo.Arguments="/c " + fileInfo.Name;
-                adbProcess.StartInfo.CreateNoWindow = true;
-                adbProcess.Start();
-                adbProcess.WaitForExit();
-                adbProcess.Close();
+                Process batProcess = new Process();
+                FileInfo batFileInfo = new FileInfo(batPath);
+                batProcess.StartInfo.WorkingDirectory=batFileInfo.Directory.FullName;
+                batProcess.StartInfo.FileName="cmd.exe";
+                batProcess.StartInfo.Arguments="/c " + batFileInfo.Name;
+                batProcess.StartInfo.CreateNoWindow = true;
+                batProcess.Start();
+                batProcess.WaitForExit();
+                batProcess.Close();
 
                 lblStatus.Text = "转换完成！";
                 File.Delete(dstBatFileName);
@@ -750,9 +748,9 @@ namespace DownloaderUI
                                 string line = sr.ReadLine();
                                 if (line != null && line.Contains("\"bt_name\" value="))
                                 {
-                                    string key = "value=([^,]*),?";
+                                    string pattern = "value=([^,]*),?";
                                     string replacement = "value=\"" + textBox2.Text.Replace("$", "$$") + "\" />";
-                                    string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, key, replacement);
+                                    string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
                                     Console.WriteLine(modifiedLine);
                                     line = modifiedLine;
                                 }
@@ -929,16 +927,16 @@ namespace DownloaderUI
                 strdata += ("|" + (args[i] == null ? "" : args[i].ToString()));
             }
             //发消息
-            COPYDATASTRUCT mystr;
+            COPYDATASTRUCT copyData;
             byte[] arr = System.Text.Encoding.Default.GetBytes(strdata);
-            mystr.dwData = IntPtr.Zero;
+            copyData.dwData = IntPtr.Zero;
             // cbData counts the ANSI bytes plus one for the terminating NUL that LPStr marshalling
             // adds, so "StartDownload" gives 13 + 1 = 14.
-            mystr.cbData = arr.Length + 1;
-            mystr.lpData = strdata;
+            copyData.cbData = arr.Length + 1;
+            copyData.lpData = strdata;
             // 74 is WM_COPYDATA (0x4A). With SMTO_BLOCK the call waits up to 3000 ms. A zero
             // return means failure or timeout and closes the whole application.
-            if (IntPtr.Zero == SendMessageTimeout(hWndDL, 74, IntPtr.Zero, ref mystr, SMTO_BLOCK, 3000, IntPtr.Zero))
+            if (IntPtr.Zero == SendMessageTimeout(hWndDL, 74, IntPtr.Zero, ref copyData, SMTO_BLOCK, 3000, IntPtr.Zero))
             {
                 MessageBox.Show("Downloader通信异常", "Downloader", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
