@@ -101,11 +101,11 @@ namespace DownloaderUI
                 // With integer division a step of 100 becomes 33, or 300.
                 if (!bar_done & (bar_val > 9000))
                 {
-                    val_len = val_len / 3; ;
+                    val_len = val_len / 3;
                 }
                 if (bar_done & (bar_val < 9500))
                 {
-                    val_len = val_len * 3; ;
+                    val_len = val_len * 3;
                 }
                 if (bar_val <= 10000)
                 {
@@ -304,9 +304,8 @@ namespace DownloaderUI
                             // COM5 chosen becomes key="COM5" value="True" />.
                             string pattern = "key=([^,]*),?";
                             string replacement = "key=\"" + comboBox1.Text + "\" value=\"True\" />";
-                            string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
-                            Console.WriteLine(modifiedLine);
-                            line = modifiedLine;
+                            line = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
+                            Console.WriteLine(line);
                             sb.AppendLine(line);
                         }
                         else
@@ -474,9 +473,8 @@ namespace DownloaderUI
                             {
                                 int valueIndex = line.IndexOf("value=");
                                 string oldValue = line.Substring(valueIndex + 6);
-                                string replacement = firmwarepath;
 
-                                line= line.Replace(oldValue, replacement);
+                                line= line.Replace(oldValue, firmwarepath);
                                 num += 1;
                             }
                             // ConfigEnable is switched on only for files that still go through the
@@ -485,8 +483,7 @@ namespace DownloaderUI
                             {
                                 int valueIndex = line.IndexOf("value=");
                                 string oldValue = line.Substring(valueIndex + 6);
-                                string replacement = "\"True\" />";
-                                line = line.Replace(oldValue, replacement);
+                                line = line.Replace(oldValue, "\"True\" />");
                             }
                             sb.AppendLine(line);
                         }
@@ -624,9 +621,8 @@ namespace DownloaderUI
                             // name ABC becomes value="ABC" />. The setting file is read as UTF-8.
                             string pattern = "value=([^,]*),?";
                             string replacement = "value=\"" + textBox2.Text.Replace("$", "$$") + "\" />";
-                            string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
-                            Console.WriteLine(modifiedLine);
-                            line = modifiedLine;
+                            line = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
+                            Console.WriteLine(line);
                         }
                         sb.AppendLine(line);
                     }
@@ -750,9 +746,8 @@ namespace DownloaderUI
                                 {
                                     string pattern = "value=([^,]*),?";
                                     string replacement = "value=\"" + textBox2.Text.Replace("$", "$$") + "\" />";
-                                    string modifiedLine = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
-                                    Console.WriteLine(modifiedLine);
-                                    line = modifiedLine;
+                                    line = System.Text.RegularExpressions.Regex.Replace(line, pattern, replacement);
+                                    Console.WriteLine(line);
                                 }
                                 sb.AppendLine(line);
                             }
@@ -934,9 +929,9 @@ namespace DownloaderUI
             // adds, so "StartDownload" gives 13 + 1 = 14.
             copyData.cbData = arr.Length + 1;
             copyData.lpData = strdata;
-            // 74 is WM_COPYDATA (0x4A). With SMTO_BLOCK the call waits up to 3000 ms. A zero
-            // return means failure or timeout and closes the whole application.
-            if (IntPtr.Zero == SendMessageTimeout(hWndDL, 74, IntPtr.Zero, ref copyData, SMTO_BLOCK, 3000, IntPtr.Zero))
+            // With SMTO_BLOCK the call waits up to 3000 ms. A zero return means failure or timeout
+            // and closes the whole application.
+            if (IntPtr.Zero == SendMessageTimeout(hWndDL, WM_COPYDATA, IntPtr.Zero, ref copyData, SMTO_BLOCK, 3000, IntPtr.Zero))
             {
                 MessageBox.Show("Downloader通信异常", "Downloader", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
